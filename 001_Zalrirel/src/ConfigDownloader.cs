@@ -266,9 +266,9 @@ namespace Zalrirel
                             _Communication.RemoveDevice();
                             _Communication.AddDevice(Device);
                             _Communication.Connect();
-                            // Only packetizer tables and writable information tables are written.
+                            // Only Configuration tables and writable information tables are written.
                             // Read-only information tables are skipped.
-                            var a = Device.Tables.Where(table => table.Type == DIODevice.TableTypes.Packetizer
+                            var a = Device.Tables.Where(table => table.Type == DIODevice.TableTypes.Configuration
                             || (table.Type == DIODevice.TableTypes.Information && table.Readonly == false)).ToList();
                             foreach (var t in a)
                               _Communication.WriteTable(t);

@@ -281,4 +281,22 @@ namespace Zalrirel
 
     }
 
+    public class BaudRateConverter : UInt32Converter
+    {
+        public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
+        {
+            return true;
+        }
+
+        public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
+        {
+            return true;
+        }
+
+        public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+        {
+            return new StandardValuesCollection(ConnectionConfig.Baudrates);
+        }
+    }
+
 }

@@ -1236,7 +1236,7 @@ namespace Zalrirel
             /// stay implicit.
             /// </summary>
             public bool ShouldSerializeReadonly() { return _CustomReadonly; }
-            public bool ShouldSerializeValue() { return !SerializeValue; }
+            public bool ShouldSerializeValue() { return SerializeValue; }
             public bool ShouldSerializePrecision() { return Precision != 0; }
             public bool ShouldSerializeDisplayFormat() { return DisplayFormat!= "{0:N0}" && Name != ""; }
 

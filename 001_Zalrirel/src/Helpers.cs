@@ -22,6 +22,15 @@ namespace Zalrirel
             return listToClone.Select(item => (T)item.Clone()).ToList();
         }
 
+        /// <summary>
+        /// Copies every pair of source into target; a key already in target takes the source's value.
+        /// </summary>
+        public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
+        {
+            foreach (var pair in source)
+                target[pair.Key] = pair.Value;
+        }
+
         public static string GetDescription(this Enum value)
         {
             try

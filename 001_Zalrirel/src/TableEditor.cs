@@ -1,4 +1,4 @@
-using DIODevice;
+using static Zalrirel.DIODevice;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -115,7 +115,7 @@ namespace Zalrirel
         private void AppendRegister(RegisterItem register)
         {
             Field f = new Field(register);
-            _Dt.Rows.Add(new object[] { f, register.GetNiceValue() });
+            _Dt.Rows.Add(new object[] { f, register.NiceValue });
             register.RegisterChanged += Register_RegisterChanged;
         }
 
@@ -152,7 +152,7 @@ namespace Zalrirel
                     // row, so the text being typed is not disturbed.
                     if (dgvTable.Rows[i].Cells[0].IsInEditMode)
                         return;
-                    _Dt.Rows[i][1] = register.GetNiceValue();
+                    _Dt.Rows[i][1] = register.NiceValue;
                     break;
                 }
             }
@@ -537,7 +537,7 @@ namespace Zalrirel
             e.Value = field;
             // The value cell is rebuilt, likely because the shown value depends on the unit just
             // changed.
-            _Dt.Rows[e.RowIndex][1] = field.Register.GetNiceValue();
+            _Dt.Rows[e.RowIndex][1] = field.Register.NiceValue;
             // Marks the parse as done so the grid keeps the Field object instead of converting the
             // string itself.
             e.ParsingApplied = true;

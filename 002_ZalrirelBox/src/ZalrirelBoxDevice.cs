@@ -6,10 +6,10 @@ using System.Diagnostics;
 
 namespace ZalrirelBox
 {
-    [PluginFile("Description.txt", "Description", PluginFileAttribute.PluginFileTypes.RichText)]
-    [PluginFile("Changelog.txt", "Changelog", PluginFileAttribute.PluginFileTypes.PlainText)]
-    [PluginFile("I1000-Map.xml", "ZalrirelBox Map", PluginFileAttribute.PluginFileTypes.Specification)]
-    [PluginFile("I1000-Layout.xml", "Layout", PluginFileAttribute.PluginFileTypes.DisplayLayout)]
+    [PluginFile("Description.txt", "Description", PluginFileAttribute.PluginFileTypes.Description)]
+    [PluginFile("Changelog.txt", "Changelog", PluginFileAttribute.PluginFileTypes.Changelog)]
+    [PluginFile("I1000-Map.xml", "ZalrirelBox Map", PluginFileAttribute.PluginFileTypes.Map)]
+    [PluginFile("I1000-Layout.xml", "Layout", PluginFileAttribute.PluginFileTypes.Layout)]
     [PluginFile("CommandBank.xml", "CommandBank", PluginFileAttribute.PluginFileTypes.CommandBank)]
     [DevicePlugin(0x3E8, "Zalrirel Box", "ZalrirelBox descriptor", "I1000-Map.xml")]
     public class ZalrirelBoxDevice : DevicePluginBase
