@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Zalrirel.Tests
+{
+    public class SerialTests
+    {
+        class Responses : SerialCommunication.ISerialResponse
+        {
+            public readonly List<Tuple<byte[], int>> Replies = new List<Tuple<byte[], int>>();
+            public readonly List<int> Missing = new List<int>();
+
+            public bool ReponseReceived(byte[] msg, int startaddress)
+            {
+                lock (Replies) Replies.Add(Tuple.Create(msg, startaddress));
+                return true;
+            }
+
+            public void NoReponse(int slaveID)
+            {
+                lock (Missing) Missing.Add(slaveID);
+            }
+        }
+
+        /// <summary>
+        /// Read holding register 300 of slave 1, with its CRC.
+        /// </summary>
+        static readonly byte[] ReadRegister300 = { 1, 3, 1, 0x2C, 0, 1, 0x44, 0x3F };
+
+        [Fact]
+        public void ByteAndTextRequestsAreAnswered()
+        {
+            var responses = new Responses();
+            using (var modbusPty = new PtyPair())
+            using (var textPty = new PtyPair())
+            using (new StandIn("rtu", modbusPty.B, "300=1234"))
+            using (new StandIn("text", textPty.B))
+            {
+                var modbus = new SerialCommunication(new ConnectionConfig { Port = modbusPty.A, ReadTimeout = 300 });
+                var text = new SerialCommunication(new ConnectionConfig { Port = textPty.A, ReadTimeout = 300 });
+                modbus.Start();
+                text.Start();
+                modbus.AddReadQ(new SerialCommunication.CommItem(ReadRegister300, 7, 10, responses));
+                text.AddWriteQ(new SerialCommunication.CommItem("hello\n", "\n", responses));
+
+                Assert.True(StandIn.Until(() => { lock (responses.Replies) return responses.Replies.Count == 2; }));
+                modbus.Close();
+                text.Close();
+            }
+            var reply = responses.Replies.Single(r => r.Item2 == 300).Item1;
+            Assert.Equal(new byte[] { 1, 3, 2, 0x04, 0xD2 }, reply.Take(5));
+            Assert.StartsWith("hello\n", Encoding.ASCII.GetString(responses.Replies.Single(r => r.Item2 == 0).Item1));
+            Assert.Empty(responses.Missing);
+        }
+
+        [Fact]
+        public void SilentPortEndsInNoResponse()
+        {
+            var responses = new Responses();
+            using (var pty = new PtyPair())
+            {
+                var comm = new SerialCommunication(new ConnectionConfig { Port = pty.A, ReadTimeout = 100 });
+                comm.Start();
+                comm.AddReadQ(new SerialCommunication.CommItem(ReadRegister300, 7, 10, responses));
+                Assert.True(StandIn.Until(() => { lock (responses.Missing) return responses.Missing.Count > 0; }));
+                comm.Close();
+            }
+            Assert.Equal(1, responses.Missing[0]);
+            Assert.Empty(responses.Replies);
+        }
+
+        /// <summary>
+        /// A firmware image with the "-=[DIO" info record at 0x100: Box Pro, version 0x0102, PCB 3,
+        /// build 44, config 9.
+        /// </summary>
+        static byte[] Firmware(int size)
+        {
+            var image = new byte[size];
+            for (int i = 0; i < size; i++)
+                image[i] = (byte)(i * 7);
+            var record = new byte[39];
+            Encoding.ASCII.GetBytes("-=[DIO").CopyTo(record, 0);
+            new byte[] { 0xE8, 0x03, 0x02, 0x01, 3, 0, 44, 0, 9, 0, 1, 0, 0, 0 }.CopyTo(record, 6);
+            Encoding.ASCII.GetBytes("(c) Box").CopyTo(record, 20);
+            Encoding.ASCII.GetBytes("]=-").CopyTo(record, 36);
+            record.CopyTo(image, 0x100);
+            return image;
+        }
+
+        /// <summary>
+        /// Intel HEX of the image at 0x08000000: an extended linear address record, 16-byte data
+        /// records and the end record.
+        /// </summary>
+        static string Hex(byte[] image)
+        {
+            Func<byte[], string> line = r => ":" + BitConverter.ToString(r).Replace("-", "") + ((byte)-r.Sum(b => b)).ToString("X2");
+            var text = new StringBuilder(line(new byte[] { 2, 0, 0, 4, 0x08, 0x00 }) + "\n");
+            for (int a = 0; a < image.Length; a += 16)
+            {
+                byte[] data = image.Skip(a).Take(16).ToArray();
+                text.Append(line(new byte[] { (byte)data.Length, (byte)(a >> 8), (byte)a, 0 }.Concat(data).ToArray()) + "\n");
+            }
+            return text + ":00000001FF\n";
+        }
+
+        [Fact]
+        public void FirmwareIsLoadedAndUploadedThroughTheBootloader()
+        {
+            byte[] image = Firmware(2500);
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalrirel-fw")).FullName;
+            File.WriteAllBytes(Path.Combine(dir, "box.bin"), image);
+            File.WriteAllText(Path.Combine(dir, "box.hex"), Hex(image));
+            string received = Path.Combine(dir, "received.bin");
+            File.Delete(received);
+
+            var boot = new BootloaderHandler();
+            Assert.True(boot.LoadFirmware(Path.Combine(dir, "box.hex")));
+            Assert.Equal(image, boot.FirmwareBin);
+            Assert.True(boot.LoadFirmware(Path.Combine(dir, "box.bin")));
+            Assert.Equal(DIODevice.WhoAmIs.BoxPro, boot.FirmwareInfo.Type);
+            Assert.Equal(0x0102, boot.FirmwareInfo.Version);
+            Assert.Equal(44, boot.FirmwareInfo.Build);
+            Assert.Equal("(c) Box", boot.FirmwareInfo.Copy);
+            Assert.Equal(2500, boot.FirmwareInfo.Size);
+
+            var percents = new List<int>();
+            boot.PercentChanged += p => percents.Add(p);
+            using (var pty = new PtyPair())
+            using (var box = new StandIn("boot", pty.B, received))
+            {
+                boot.ConnectionConfig.Port = pty.A;
+                boot.StartUpload().Wait();
+                Assert.True(box.WaitFor(l => l.StartsWith("f ")));
+                Assert.Equal(new[] { "c", "d 2500", "e 0 1024", "e 1 1024", "e 2 452", "f 2500" }, box.Lines.Skip(1).ToArray());
+                Assert.Equal(image, File.ReadAllBytes(received));
+                Assert.Equal(new[] { 0, 40, 100 }, percents);
+
+                // Mono's SerialPort raises no DataReceived; the test raises it while the port is open.
+                boot.GetHostInfo();
+                Assert.True(box.WaitFor(l => l == "c" && box.Lines.Count(x => x == "c") == 2));
+                Thread.Sleep(100);
+                typeof(BootloaderHandler).GetMethod("_Port_DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(boot, new object[] { null, null });
+                Assert.Equal("-=[DIO", boot.HostFirmwareInfo.Header);
+                Assert.Equal(0x0203, boot.HostFirmwareInfo.Version);
+                Assert.Equal("Box bootloader", boot.HostFirmwareInfo.Copy);
+
+                Thread.Sleep(600);
+                boot.ResetDevice();
+                Assert.True(StandIn.Until(() => box.Lines.Count(l => l.StartsWith("f ")) == 2), "no reset");
+            }
+        }
+
+        [Fact]
+        public void FileWithoutInfoRecordIsRefused()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "not-firmware.bin");
+            File.WriteAllBytes(file, new byte[600]);
+            bool loaded = true;
+            Ui.ClosingMessageBoxes(() => loaded = new BootloaderHandler().LoadFirmware(file));
+            Assert.False(loaded);
+        }
+    }
+}
