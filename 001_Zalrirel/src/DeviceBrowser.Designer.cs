@@ -153,7 +153,6 @@ namespace Zalrirel
             this.pgItem.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.pgItem.CanShowVisualStyleGlyphs = false;
             this.pgItem.Location = new System.Drawing.Point(3, 3);
             this.pgItem.Name = "pgItem";
             this.pgItem.PropertySort = System.Windows.Forms.PropertySort.NoSort;

@@ -1,5 +1,7 @@
 // Stand-in for the Box hardware, which is not here: a console program that answers as a Box does.
 //   BoxDevice tcp <address> [register=value ...]   Modbus TCP slave on <address>:502
+//     (register=value! presets a register that keeps its value when written, as a setting the Box
+//     refuses)
 //   BoxDevice rtu <serial device> [register=value ...]   Modbus RTU slave
 //   BoxDevice boot <serial device> <image file>   bootloader; the received image goes to the file
 //   BoxDevice text <serial device>   sends back each line it receives
@@ -18,6 +20,7 @@ namespace BoxDevice
     static class Program
     {
         static readonly ushort[] Registers = new ushort[65536];
+        static readonly bool[] Fixed = new bool[65536];
 
         static void Main(string[] args)
         {
@@ -25,7 +28,10 @@ namespace BoxDevice
             {
                 string[] pair = args[i].Split('=');
                 if (pair.Length == 2)
-                    Registers[int.Parse(pair[0])] = ushort.Parse(pair[1]);
+                {
+                    Registers[int.Parse(pair[0])] = ushort.Parse(pair[1].TrimEnd('!'));
+                    Fixed[int.Parse(pair[0])] = pair[1].EndsWith("!");
+                }
             }
             switch (args[0])
             {
@@ -84,6 +90,8 @@ namespace BoxDevice
             }
             for (int i = 0; i < count; i++)
             {
+                if (Fixed[start + i])
+                    continue;
                 Registers[start + i] = (ushort)((pdu[6 + i * 2] << 8) | pdu[7 + i * 2]);
                 Say("W " + (start + i) + "=" + Registers[start + i]);
             }
