@@ -493,7 +493,7 @@ namespace Zalrirel
                     }
 
                     // The returned placeholder has no ParentTable. Members that read ParentTable,
-                    // such as UniqName or Readonly, will throw on it.
+                    // such as UniqName, will throw on it.
                     return new RegisterItem();
                 }
             }
@@ -1000,9 +1000,10 @@ namespace Zalrirel
             {
                 // A register follows its table's read-only state unless the Readonly attribute was
                 // set on the register itself. Setting it here, including during deserialization,
-                // makes the register's own value take over from then on.
+                // makes the register's own value take over from then on. A register without a
+                // table, such as the placeholder of a failed lookup, is read-only.
                 get {
-                    return (!_CustomReadonly ? ParentTable.Readonly : _Readonly); 
+                    return (!_CustomReadonly ? (ParentTable?.Readonly ?? _Readonly) : _Readonly); 
                 }
                 set { _CustomReadonly = true; _Readonly = value; }
             }
@@ -1078,12 +1079,13 @@ namespace Zalrirel
                             ParentTable[Address + 1].ModbusValue = (ushort)(((int)value & 0xFFFF));
                             ModbusValue = (ushort)((int)value >> 16);
                             break;
-                        // Only the next register's word is written here; Address + 2 and + 3 are
-                        // left unchanged. ModbusWriteValues still reads all four words for this
-                        // format.
+                        // The four words go from the highest here to the lowest at Address + 3,
+                        // as ModbusWriteValues reads them.
                         case NumberFormats.Unsigned64:
-                            ParentTable[Address + 1].ModbusValue = (ushort)(((ulong)value & 0xFFFF));
-                            ModbusValue = (ushort)((uint)value >> 16);
+                            ParentTable[Address + 3].ModbusValue = (ushort)(((ulong)value & 0xFFFF));
+                            ParentTable[Address + 2].ModbusValue = (ushort)(((ulong)value >> 16) & 0xFFFF);
+                            ParentTable[Address + 1].ModbusValue = (ushort)(((ulong)value >> 32) & 0xFFFF);
+                            ModbusValue = (ushort)((ulong)value >> 48);
                             break;
                         case NumberFormats.Signed16:
                             ModbusValue = (ushort)((int)value);

@@ -169,8 +169,10 @@ namespace Zalrirel
                 .GetProperties(this)[propertyName]
                 .Attributes[typeof(BrowsableAttribute)];
 
-            typeof(BrowsableAttribute)
+            // .NET Framework keeps the flag in "browsable", Mono in the property's backing field.
+            (typeof(BrowsableAttribute)
                 .GetField("browsable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                ?? typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 ?.SetValue(attr, visible);
         }
     }
