@@ -172,7 +172,7 @@ namespace BoxDevice
                 {
                 }
                 byte[] request = frame.ToArray();
-                if (request.Length < 4 || Crc16(request, request.Length - 2) != (request[request.Length - 2] | (request[request.Length - 1] << 8)))
+                if (request.Length < 4 || NModbus.RtuMaster.Crc16(request, request.Length - 2) != (request[request.Length - 2] | (request[request.Length - 1] << 8)))
                 {
                     Say("bad frame " + BitConverter.ToString(request));
                     continue;
@@ -185,23 +185,11 @@ namespace BoxDevice
                 var answer = new byte[reply.Length + 3];
                 answer[0] = request[0];
                 reply.CopyTo(answer, 1);
-                ushort crc = Crc16(answer, answer.Length - 2);
+                ushort crc = NModbus.RtuMaster.Crc16(answer, answer.Length - 2);
                 answer[answer.Length - 2] = (byte)crc;
                 answer[answer.Length - 1] = (byte)(crc >> 8);
                 port.Write(answer, 0, answer.Length);
             }
-        }
-
-        static ushort Crc16(byte[] data, int length)
-        {
-            ushort crc = 0xFFFF;
-            for (int i = 0; i < length; i++)
-            {
-                crc ^= data[i];
-                for (int b = 0; b < 8; b++)
-                    crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0xA001) : (ushort)(crc >> 1);
-            }
-            return crc;
         }
 
         /// <summary>

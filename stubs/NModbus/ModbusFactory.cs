@@ -8,6 +8,9 @@ using System.IO;
 using System.IO.Ports;
 using System.Net.Sockets;
 
+// The device stand-in frames its replies with the same CRC.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BoxDevice")]
+
 namespace NModbus
 {
     public enum LoggingLevel
