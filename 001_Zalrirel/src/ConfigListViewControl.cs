@@ -85,7 +85,7 @@ namespace Zalrirel
             var path = lvConfig.SelectedItems[0].Tag.ToString();
             var config = DIOConfiguration.Open(path);
 
-            ConfigSelectedEvent?.Invoke(path, config.LastConnection);
+            ConfigSelectedEvent?.Invoke(path, config?.LastConnection);
         }
 
         void DeleteSelectedFile()

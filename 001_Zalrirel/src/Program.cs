@@ -24,15 +24,23 @@ namespace Zalrirel
             Application.EnableVisualStyles();
             PluginLoader.ListPlugins(Path.GetDirectoryName(Application.ExecutablePath));
             string path = args.Length > 0 ? args[0] : "";
-            Application.Run(OpenWindow(Load(path), path));
+            DIOConfiguration config = Load(path);
+            if (config != null)
+                Application.Run(OpenWindow(config, path));
         }
 
+        /// <summary>
+        /// Null, after saying so, when the file is missing or cannot be read.
+        /// </summary>
         public static DIOConfiguration Load(string path)
         {
             if (path == "")
                 return new DIOConfiguration { Device = new DIODevice(DIODevice.WhoAmIs.BoxPro) };
             DIOConfiguration config = DIOConfiguration.Open(path);
-            config.RestoreRegisters();
+            if (config == null)
+                MessageBox.Show("Cannot open " + Path.GetFileName(path), "Zalrirel", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            else
+                config.RestoreRegisters();
             return config;
         }
 
@@ -101,6 +109,8 @@ namespace Zalrirel
             list.ConfigSelectedEvent += (file, connection) =>
             {
                 DIOConfiguration opened = Load(file);
+                if (opened == null)
+                    return;
                 opened.LastConnection = connection;
                 OpenWindow(opened, file).Show();
             };

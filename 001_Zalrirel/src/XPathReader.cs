@@ -1,9 +1,10 @@
+using System.Xml;
 using System.Xml.XPath;
 
 namespace Zalrirel
 {
     /// <summary>
-    /// Reads single values from an XML file by XPath.
+    /// Reads single values from an XML file by XPath. A file that is not XML reads as empty.
     /// </summary>
     public class XPathReader
     {
@@ -11,7 +12,13 @@ namespace Zalrirel
 
         public XPathReader(string filename)
         {
-            _Nav = new XPathDocument(filename).CreateNavigator();
+            try
+            {
+                _Nav = new XPathDocument(filename).CreateNavigator();
+            }
+            catch (XmlException)
+            {
+            }
         }
 
         /// <summary>
@@ -19,7 +26,7 @@ namespace Zalrirel
         /// </summary>
         public string GetValue(string xpath)
         {
-            return _Nav.SelectSingleNode(xpath)?.Value ?? "";
+            return _Nav?.SelectSingleNode(xpath)?.Value ?? "";
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -175,6 +176,27 @@ namespace Zalrirel.Tests
                 second.Close();
                 form.Close();
             }
+        }
+
+        [Fact]
+        public void UnreadableBoxFileIsListedAndOpeningItKeepsTheWindow()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalrirel-bad-" + Guid.NewGuid().ToString("N"))).FullName;
+            string good = Path.Combine(dir, "good.box");
+            Connected().Save(good);
+            string broken = Path.Combine(dir, "broken.box");
+            File.WriteAllText(broken, "not xml");
+
+            Form1 form = Program.OpenWindow(Program.Load(good), good);
+            form.Show();
+            var list = Ui.Find<ListView>(form.Controls.OfType<ConfigListViewControl>().Single());
+            Assert.Equal(new[] { broken, good }, list.Items.Cast<ListViewItem>().Select(i => (string)i.Tag).Where(t => t.StartsWith(dir)).OrderBy(t => t));
+
+            list.Items.Cast<ListViewItem>().Single(i => (string)i.Tag == broken).Selected = true;
+            List<string> captions = Ui.ClosingMessageBoxes(() => Ui.Raise(list, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
+            Assert.Equal(new[] { "Zalrirel" }, captions);
+            Assert.Equal(new[] { form }, Application.OpenForms.OfType<Form1>());
+            form.Close();
         }
 
         [Fact]
