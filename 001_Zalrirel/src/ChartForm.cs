@@ -60,13 +60,14 @@ namespace Zalrirel
             if (samples.Length < 2)
                 return;
             decimal min = samples.Min();
-            decimal max = samples.Max() == min ? min + 1 : samples.Max();
+            decimal top = samples.Max();
+            decimal max = top == min ? min + 1 : top;
             float height = ClientSize.Height - 30;
             PointF[] points = samples.Select((v, i) => new PointF(
                 i * (ClientSize.Width - 1f) / (samples.Length - 1),
                 20 + height * (float)((max - v) / (max - min)))).ToArray();
             e.Graphics.DrawLines(Pens.Blue, points);
-            e.Graphics.DrawString(_Register.NiceValue + "   (" + min + " .. " + samples.Max() + ")", Font, Brushes.Black, 2, 2);
+            e.Graphics.DrawString(_Register.NiceValue + "   (" + min + " .. " + top + ")", Font, Brushes.Black, 2, 2);
         }
     }
 }
