@@ -82,9 +82,10 @@ namespace Zalrirel
         {
             byte[] stuff = new byte[50];
             byte[] fwdata = new byte[50];
-            _Port.Read(stuff, 0, 2);
+            // Read returns what has arrived so far, so each part is read until it is complete.
+            for (int got = 0; got < 2; got += _Port.Read(stuff, got, 2 - got)) { }
             // A length over 50 does not fit fwdata and throws out of the handler.
-            _Port.Read(fwdata, 0, stuff[1]);
+            for (int got = 0; got < stuff[1]; got += _Port.Read(fwdata, got, stuff[1] - got)) { }
             if (stuff[0] == (byte)'c')
             {
                 HostFirmwareInfo = ParseFWData(fwdata);
@@ -216,13 +217,13 @@ namespace Zalrirel
         }
 
         /// <summary>
-        /// Files not ending in ".bin" are read as Intel HEX text; the marker search then locates
-        /// the info record inside the image.
+        /// Files not ending in ".bin", in any case, are read as Intel HEX text; the marker search
+        /// then locates the info record inside the image.
         /// </summary>
         public bool LoadFirmware(string firmwarefile)
         {
             IsValid = false;
-            if (!firmwarefile.EndsWith(".bin"))
+            if (!firmwarefile.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
             {
                 IntelHexParser.Serializer si = new IntelHexParser.Serializer();
                 FirmwareBin = si.Deserialize(System.IO.File.ReadAllText(firmwarefile));

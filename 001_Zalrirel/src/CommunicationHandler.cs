@@ -226,13 +226,14 @@ namespace Zalrirel
 
                 if (_CommThread != null)
                 {
-                    // Waits up to about 2 seconds, in 100 ms steps, for the worker to finish.
+                    // Waits up to about 2 seconds, in 100 ms steps, for the worker to finish, then
+                    // aborts it, unless Stop runs on the worker itself.
                     for (int cnt = 0; cnt < 20; cnt++)
                     {
                         Thread.Sleep(100);
                         if (!_CommThread.IsAlive)
                             break;
-                        if (cnt == 20)
+                        if (cnt == 19 && _CommThread != Thread.CurrentThread)
                             _CommThread.Abort();
                     }
                     _CommThread = null;
@@ -529,8 +530,7 @@ namespace Zalrirel
                 // ignore new requests while disabled.
                 if (!value)
                 {
-                    this._ReadQueue.Clear();
-                    this._WriteQueue.Clear();
+                    ClearQueue();
                 }
                 this.ThreadRunAllowed = value;
                 this._CommunicationEnabled = value;

@@ -361,8 +361,8 @@ namespace Zalrirel
                             // Only registers from Configuration tables are collected, so the
                             // ParentTable check below always holds for them. Each register is
                             // looked up by UniqName in both devices, so a name missing from the
-                            // read-back device would throw, and the outer catch would end DoWork
-                            // silently.
+                            // read-back device would throw, and the outer catch would end the run
+                            // as an error.
                             foreach (var i in (from n in Device.Tables where n.Type == DIODevice.TableTypes.Configuration  select n.Registers).SelectMany(i => i).ToListWithEvents())
                             {
                                 v = Device[i.UniqName].Value;
@@ -448,7 +448,12 @@ namespace Zalrirel
             }
             catch (Exception)
             {
-
+                // A failure in any state ends the run as the Error and Quit states do.
+                if (Onerror != null)
+                    try { Onerror(); } catch { }
+                _DownloaderState = DownloaderStates.Idle;
+                _Communication.Stop();
+                _Communication.RemoveDevice();
             }
         }
     }

@@ -206,10 +206,10 @@ namespace Zalrirel
             {
                 var ser = new XmlSerializer(typeof(DIOConfiguration));
 
-                TextReader reader = new StreamReader(filename);
-                DIOConfiguration conf = (DIOConfiguration)ser.Deserialize(reader);
-                reader.Close();
-                return conf;
+                using (TextReader reader = new StreamReader(filename))
+                {
+                    return (DIOConfiguration)ser.Deserialize(reader);
+                }
             }
             catch (Exception e)
             {

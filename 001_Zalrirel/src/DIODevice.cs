@@ -493,8 +493,8 @@ namespace Zalrirel
                     }
 
                     // The returned placeholder has no ParentTable. Members that read ParentTable,
-                    // such as UniqName, will throw on it.
-                    return new RegisterItem();
+                    // such as UniqName, will throw on it. Its sample timer is stopped.
+                    return new RegisterItem() { SampleTimerEnabled = false };
                 }
             }
 
@@ -1188,7 +1188,7 @@ namespace Zalrirel
 
             /// <summary>
             /// Every register starts its own sample timer at 1000 ms as soon as it is constructed.
-            /// This includes placeholder registers returned by failed lookups.
+            /// The placeholder registers returned by failed lookups stop theirs.
             /// </summary>
             public RegisterItem()
             {
@@ -2463,7 +2463,7 @@ namespace Zalrirel
 
                 // The placeholder carries a named table so that UniqName and similar members work
                 // on it.
-                return new RegisterItem() { ParentTable = new Table { Name = "Empty Table" }, Name = "Empty" };
+                return new RegisterItem() { ParentTable = new Table { Name = "Empty Table" }, Name = "Empty", SampleTimerEnabled = false };
             }
         }
 
@@ -2483,7 +2483,7 @@ namespace Zalrirel
                     return Registers.Where(r => r.Address == address).First();
                 }
 
-                return new RegisterItem();
+                return new RegisterItem() { SampleTimerEnabled = false };
             }
         }
 

@@ -370,15 +370,18 @@ namespace Zalrirel
         /// </summary>
         private void StopPollToolStripMenuItem_CheckStateChanged(object sender, EventArgs e)
         {
-            SelectedTable.EnablePoll = stopPollToolStripMenuItem.Checked;
+            (ClickedNode.Tag as DIODevice.Table).EnablePoll = stopPollToolStripMenuItem.Checked;
         }
 
         private void ContextMenuStrip1_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // The checked state is set before this handler is attached, so syncing the box to the
-            // table's current state does not write back to EnablePoll. The detach on Closed then
-            // removes only this extra subscription.
-            stopPollToolStripMenuItem.Checked = SelectedTable.EnablePoll;
+            // The menu acts on the table node under the mouse, which a right-click does not
+            // select and NodeMouseClick may not have reported yet. The checked state is set before
+            // this handler is attached, so syncing the box to the table's current state does not
+            // write back to EnablePoll. The detach on Closed then removes only this extra
+            // subscription.
+            ClickedNode = devView.GetNodeAt(devView.PointToClient(Cursor.Position)) ?? ClickedNode;
+            stopPollToolStripMenuItem.Checked = (ClickedNode.Tag as DIODevice.Table).EnablePoll;
             stopPollToolStripMenuItem.CheckStateChanged += StopPollToolStripMenuItem_CheckStateChanged;
         }
 
@@ -389,7 +392,7 @@ namespace Zalrirel
 
         private void ReadToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            SelectedTable.PollOne();
+            (ClickedNode.Tag as DIODevice.Table).PollOne();
         }
 
 
@@ -428,7 +431,7 @@ namespace Zalrirel
                 SelectedTable = (e.Node.Tag as DIODevice.VirtualTable).TableRepresentation;
                 pgItem.SelectedObject = (e.Node.Tag as DIODevice.VirtualTable);
                 SelectedNode = e.Node;
-                TableSelectedEvent(((e.Node.Tag as DIODevice.VirtualTable).TableRepresentation));
+                TableSelectedEvent?.Invoke(((e.Node.Tag as DIODevice.VirtualTable).TableRepresentation));
             }
 
         }
@@ -460,6 +463,7 @@ namespace Zalrirel
                     {
                         (e.Node.Tag as DIODevice.Table).UserTitle = (e.Node.Tag as DIODevice.Table).Title;
                         e.Node.Text = (e.Node.Tag as DIODevice.Table).Title;
+                        e.CancelEdit = true;
                     }
                     else
                     {
@@ -583,15 +587,18 @@ namespace Zalrirel
             // Removal matches on the representation's Name, so every virtual table sharing that
             // name is removed from the device.
             _Device.VirtualTables.RemoveAll((Predicate<DIODevice.VirtualTable>)((DIODevice.VirtualTable c) => c.TableRepresentation.Name == (ClickedNode.Tag as DIODevice.VirtualTable).TableRepresentation.Name));
+            // A set made with "New set" also stands in Tables and in the node cache.
+            _Device.Tables.Remove((ClickedNode.Tag as DIODevice.VirtualTable).TableRepresentation);
+            _NodeCache.Remove(ClickedNode.Name);
             ClickedNode.Remove();
             ClickedNode = null;
         }
 
         private void tsMenuVirtualTable_Opening(object sender, CancelEventArgs e)
         {
-            // ClickedNode is set only for nodes with a Tag, so right-clicking the VirtualTables
-            // folder keeps the previous node. Delete is offered only when that node is a virtual
-            // table.
+            // The menu acts on the node under the mouse, as the table menu does. Delete is offered
+            // only when that node is a virtual table.
+            ClickedNode = devView.GetNodeAt(devView.PointToClient(Cursor.Position)) ?? ClickedNode;
             if((ClickedNode != null) && (ClickedNode.Tag is DIODevice.VirtualTable))
             {
                 tsDelete.Text = "Delete set: " + ClickedNode.Text;

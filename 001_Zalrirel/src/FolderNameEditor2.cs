@@ -13,18 +13,20 @@ namespace Zalrirel
         }
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
-            FolderBrowserDialog fb = new FolderBrowserDialog();
-            // A null value opens the browser at its default location.
-            fb.SelectedPath = value?.ToString() ?? string.Empty;
-            // Precondition: context and its PropertyDescriptor must not be null.
-            fb.Description = "Select path: " + context.PropertyDescriptor.DisplayName;
-            if (fb.ShowDialog() == DialogResult.OK)
+            using (FolderBrowserDialog fb = new FolderBrowserDialog())
             {
-                // On cancel the original value is returned, so the grid sees no change.
-                return fb.SelectedPath;
+                // A null value opens the browser at its default location.
+                fb.SelectedPath = value?.ToString() ?? string.Empty;
+                // Precondition: context and its PropertyDescriptor must not be null.
+                fb.Description = "Select path: " + context.PropertyDescriptor.DisplayName;
+                if (fb.ShowDialog() == DialogResult.OK)
+                {
+                    // On cancel the original value is returned, so the grid sees no change.
+                    return fb.SelectedPath;
+                }
+                else
+                    return value;
             }
-            else
-                return value;
         }
     }
 }

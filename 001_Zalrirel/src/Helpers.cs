@@ -279,7 +279,7 @@ namespace Zalrirel
                                 //POINTER UP
                                 if (MouseUp != null)
                                 {
-                                    var mea = new MouseEventArgs(MouseButtons.Left, 1, m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 0x10, 0);
+                                    var mea = new MouseEventArgs(MouseButtons.Left, 1, unchecked((int)m.LParam.ToInt64()) & 0xFFFF, unchecked((int)m.LParam.ToInt64()) >> 0x10, 0);
                                     MouseUp.Invoke(this._Control, mea);
                                 }
                                 break;
@@ -289,7 +289,7 @@ namespace Zalrirel
                                 //POINTER DOWN
                                 if (MouseDown != null)
                                 {
-                                    var mea = new MouseEventArgs(MouseButtons.Left, 1, m.LParam.ToInt32() & 0xFFFF, m.LParam.ToInt32() >> 0x10, 0);
+                                    var mea = new MouseEventArgs(MouseButtons.Left, 1, unchecked((int)m.LParam.ToInt64()) & 0xFFFF, unchecked((int)m.LParam.ToInt64()) >> 0x10, 0);
                                     MouseDown.Invoke(this._Control, mea);
                                 }
                                 break;

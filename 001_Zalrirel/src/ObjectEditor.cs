@@ -17,6 +17,7 @@ namespace Zalrirel
             form.Config = value;
             form.Title = context.PropertyDescriptor.DisplayName;
             form.ShowDialog();
+            form.Dispose();
             // The original reference is always returned, whatever the dialog result, so any change
             // must be made on that object itself.
             return value;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace Zalrirel
@@ -89,9 +90,17 @@ namespace Zalrirel
                 {
                     if( assembly != null )
                     {
-                        // GetTypes throws ReflectionTypeLoadException if any type cannot load, and
-                        // the load try/catch above does not cover it.
-                        Type[] types = assembly.GetTypes();
+                        // GetTypes throws ReflectionTypeLoadException if any type cannot load; the
+                        // types that did load are scanned.
+                        Type[] types;
+                        try
+                        {
+                            types = assembly.GetTypes();
+                        }
+                        catch( ReflectionTypeLoadException e )
+                        {
+                            types = e.Types.Where( t => t != null ).ToArray();
+                        }
                         foreach( Type type in types )
                         {
                             if( type.IsInterface || type.IsAbstract )
@@ -144,13 +153,12 @@ namespace Zalrirel
                                                 Type attT = att.GetType();
                                                 foreach( PropertyInfo prop in attT.GetProperties( BindingFlags.Instance | BindingFlags.Public ) )
                                                 {
-                                                    string value = prop.GetValue( att ).ToString();
+                                                    string value = prop.GetValue( att )?.ToString();
                                                     // Each "{$Name.Property}" placeholder is replaced
                                                     // with that property of an assembly-level attribute,
                                                     // where Name is the attribute type name with
                                                     // "Attribute" removed wherever it occurs. A null
-                                                    // property value throws here, and nothing in this
-                                                    // method catches it.
+                                                    // property value removes the placeholder.
                                                     text = text.Replace( "{$" + attT.Name.Replace( "Attribute", "" ) + "." + prop.Name + "}", value );
                                                 }
                                             }

@@ -84,12 +84,11 @@ namespace Zalrirel
 
         public SerialCommunication()
         {
-            
+            QueueSemaphore = new EventWaitHandle(false, EventResetMode.AutoReset);
         }
         /// <summary>
-        /// The semaphore only exists when this constructor is used; with the parameterless
-        /// constructor, enqueue and Close reach a null handle and the catch blocks swallow the
-        /// error.
+        /// Both constructors create the semaphore that enqueue and Close signal; this one also
+        /// takes the port settings.
         /// </summary>
         public SerialCommunication(ConnectionConfig serialportConfig)
         {
@@ -119,8 +118,11 @@ namespace Zalrirel
             {
                 if (value == false)
                 {
-                    _ReadQueue.Clear();
-                    _WriteQueue.Clear();
+                    lock (_QueueMutex)
+                    {
+                        _ReadQueue.Clear();
+                        _WriteQueue.Clear();
+                    }
                 }
                 ThreadRunAllowed = value;
                 _CommunicationEnabled = value;
@@ -351,6 +353,8 @@ namespace Zalrirel
                     _Port?.Write(comm.Bytemessage, 0, comm.Bytemessage.Length);
                     this.RAWCommunicationOut?.Invoke(comm.Bytemessage);
                     replylength = 0;
+                    received = false;
+                    responsereceived = false;
                     // Buffer sized to the expected reply; the read loop stops at this length, so
                     // it is never overrun.
                     reply = new byte[comm.Responselength];
@@ -379,8 +383,6 @@ namespace Zalrirel
                     {
                        
 
-                        // responsereceived is never reset, so once one attempt filled the buffer,
-                        // later attempts skip reading and reuse the old reply.
                         while (tmcntr++ < _ResponseTimeout && !responsereceived)
                         {
                             // ReadByte waits up to the port ReadTimeout and throws on timeout; the
@@ -567,6 +569,7 @@ namespace Zalrirel
                     _Port.Write(comm.StringMessage);
 
                     received = false;
+                    responsereceived = false;
                     replylength = 0;
                     reply = new byte[128];
 

@@ -231,8 +231,8 @@ namespace Zalrirel
             }
 
             //integer keys pressed - start edit register value
-            if ((e.KeyCode > Keys.D0 && e.KeyCode < Keys.D9) ||
-                (e.KeyCode > Keys.NumPad0 && e.KeyCode < Keys.NumPad9))
+            if ((e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9) ||
+                (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9))
             {
                 var edit = new EditRegister();
                 if (_Registers != null)
@@ -556,7 +556,7 @@ namespace Zalrirel
             }
 
             if (e.ColumnIndex == 1 && e.Button == MouseButtons.Middle)
-                _Registers[e.RowIndex].Value = _Registers[e.RowIndex].Value;
+                GetCurrentRegister(e.RowIndex).Value = GetCurrentRegister(e.RowIndex).Value;
         }
 
         private void ToolTip1_Popup(object sender, PopupEventArgs e)

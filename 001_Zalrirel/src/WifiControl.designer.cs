@@ -20,7 +20,7 @@ namespace Zalrirel
 
             foreach (var p in parts)
             {
-                if (!int.TryParse(p, out int n))
+                if (!int.TryParse(p, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out int n))
                     return false;
                 if (n < 0 || n > 255)
                     return false;
@@ -72,9 +72,11 @@ namespace Zalrirel
             };
 
             editorService.DropDownControl(tb);
+            string text = tb.Text;
+            tb.Dispose();
 
-            if (IsValidIPv4(tb.Text))
-                return tb.Text;
+            if (IsValidIPv4(text))
+                return text;
 
             MessageBox.Show("Invalid IP address format",
                             "Invalid value",

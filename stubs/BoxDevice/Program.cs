@@ -4,6 +4,7 @@
 //     refuses)
 //   BoxDevice rtu <serial device> [register=value ...]   Modbus RTU slave
 //   BoxDevice boot <serial device> <image file>   bootloader; the received image goes to the file
+//     (its info record is sent in two parts 300 ms apart)
 //   BoxDevice text <serial device>   sends back each line it receives
 // It prints what it is told to stdout ("W address=value" for each register written).
 using System;
@@ -229,8 +230,11 @@ namespace BoxDevice
                         BitConverter.GetBytes((uint)BootloaderHandler.FWInfo.FWFlags.WithBootloader).CopyTo(record, 18);
                         Encoding.ASCII.GetBytes("Box bootloader").CopyTo(record, 22);
                         Encoding.ASCII.GetBytes("]=-").CopyTo(record, 38);
-                        port.Write(record, 0, record.Length);
+                        // The info record comes in two parts, as a serial link may deliver it.
+                        port.Write(record, 0, 12);
                         Say("c");
+                        Thread.Sleep(300);
+                        port.Write(record, 12, record.Length - 12);
                         break;
                     case 'd':
                         byte[] size = ReadCommand(port, first, 5);

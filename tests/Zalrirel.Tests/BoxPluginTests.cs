@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -29,6 +31,40 @@ namespace Zalrirel.Tests
 
             device.Tables.First(t => t.Name == "SelfDescriptor").SetData(100, 10, new ushort[] { 1000, 12, 3, 1, 7, 0, 42, 0, 0, 0 });
             Assert.Equal("Device: Box Pro (ZB-1000) - WiFi I/O box with two analog inputs / Box Pro / FW: 12 / HW: 3 / Serial: 7-42", device.DeviceInfoText);
+        }
+
+        /// <summary>
+        /// Compiles source with Mono's mcs into the library output.
+        /// </summary>
+        static void Compile(string output, string source, string options = "")
+        {
+            File.WriteAllText(output + ".cs", source);
+            Process mcs = StandIn.Run("mcs", "-target:library -out:" + output + " " + options + " " + output + ".cs");
+            mcs.WaitForExit();
+            Assert.Equal(0, mcs.ExitCode);
+        }
+
+        [Fact]
+        public void PluginIsRegisteredBesideATypeThatCannotLoad()
+        {
+            string elsewhere = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalrirel-missing-" + Guid.NewGuid().ToString("N"))).FullName;
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalrirel-plugin-" + Guid.NewGuid().ToString("N"))).FullName;
+            Compile(Path.Combine(elsewhere, "Missing.dll"), "public class Base { }");
+            File.WriteAllText(Path.Combine(elsewhere, "map.xml"), "<Device Build=\"{$AssemblyMetadata.Value}\" />");
+            // Missing.dll is not beside the plugin, so its Broken type cannot load; the Build
+            // metadata has no value.
+            Compile(Path.Combine(dir, "OtherBox.dll"),
+                "[assembly: System.Reflection.AssemblyMetadata(\"Build\", null)]\n" +
+                "[Zalrirel.PluginFile(\"I1001-Map.xml\", \"Map\", Zalrirel.PluginFileAttribute.PluginFileTypes.Map)]\n" +
+                "[Zalrirel.DevicePlugin(1001, \"Other box\", \"\", \"I1001-Map.xml\")]\n" +
+                "public class OtherBox { }\n" +
+                "public class Broken : Base { }\n",
+                "-r:" + Path.Combine(elsewhere, "Missing.dll") + " -r:" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Zalrirel.exe") +
+                " -resource:" + Path.Combine(elsewhere, "map.xml") + ",OtherBox.I1001-Map.xml");
+
+            PluginLoader.ListPlugins(dir);
+            var plugin = PluginLoader.DevicePlugins.Single(p => p.PluginInfo.WhoAmi == 1001);
+            Assert.Equal("<Device Build=\"\" />", Encoding.UTF8.GetString(plugin.PluginFiles.Single().Content));
         }
 
         [Fact]

@@ -93,11 +93,34 @@ namespace Zalrirel.Tests
                 Assert.Equal("Pump", device.DeviceName);
                 Assert.True(box.WaitFor(l => l == "W 410=20597"), "the device name was not written");
 
+                // The table menu acts on the right-clicked table, which is not the selected one.
+                TreeNode control = tree.Nodes.Find("SystemControl", true).Single();
+                var controlTable = (DIODevice.Table)control.Tag;
+                bool controlPolled = controlTable.EnablePoll, settingsPolled = settings.Table.EnablePoll;
+                control.EnsureVisible();
+                Cursor.Position = tree.PointToScreen(new Point(control.Bounds.X + 5, control.Bounds.Y + 5));
+                control.ContextMenuStrip.Show(tree, tree.PointToClient(Cursor.Position));
+                control.ContextMenuStrip.Items["stopPollToolStripMenuItem"].PerformClick();
+                control.ContextMenuStrip.Close();
+                Assert.Equal(!controlPolled, controlTable.EnablePoll);
+                Assert.Equal(settingsPolled, settings.Table.EnablePoll);
+
                 Ui.Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(endpoint, MouseButtons.Right, 1, 0, 0));
                 endpoint.ContextMenuStrip.Items["closeTableToolStripMenuItem"].PerformClick();
                 Ui.Until(() => editor.IsDisposed);
                 Assert.True(editor.IsDisposed);
                 Assert.Equal("table_light.png", endpoint.ImageKey);
+
+                // Sets made with "New set" and deleted stay gone when the tree is built again.
+                for (int i = 0; i < 2; i++)
+                {
+                    tree.Nodes.Find("VirtualTables", true).Single().ContextMenuStrip.Items["newSetToolStripMenuItem"].PerformClick();
+                    TreeNode set = tree.SelectedNode;
+                    Ui.Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(set, MouseButtons.Right, 1, 0, 0));
+                    set.ContextMenuStrip.Items["tsDelete"].PerformClick();
+                }
+                browser.BuildTree();
+                Assert.DoesNotContain(device.Tables, t => t.Title == "New virtual table");
                 form.Close();
             }
         }
@@ -210,6 +233,7 @@ namespace Zalrirel.Tests
             DIOConfiguration refused = Connected();
             Polled(refused.Device, "InputSettings", 1);
             refused.Save(Path.Combine(dir, "refused.box"));
+            File.WriteAllText(Path.Combine(dir, "unreadable.box"), "not xml");
 
             // The upload's awaits come back on the window's thread, as under Application.Run.
             WindowsFormsSynchronizationContext.AutoInstall = false;
@@ -221,11 +245,11 @@ namespace Zalrirel.Tests
                 DIODevice device = form.Controls.OfType<DeviceBrowser>().Single().Device;
                 var list = Ui.Find<ListView>(form.Controls.OfType<ConfigListViewControl>().Single());
 
-                foreach (string name in new[] { "good.box", "refused.box" })
+                foreach (string name in new[] { "good.box", "refused.box", "unreadable.box" })
                 {
                     list.Items.Cast<ListViewItem>().Single(i => i.SubItems[4].Text == name).Selected = true;
                     var captions = new System.Collections.Generic.List<string>();
-                    int expected = name == "good.box" ? 1 : 2;
+                    int expected = name == "refused.box" ? 2 : 1;
                     Ui.Answering(f => f.GetType().Name == "MessageBoxForm", f => { captions.Add(f.Text); f.Close(); }, () =>
                     {
                         list.ContextMenuStrip.Items["uploadToolStripMenuItem"].PerformClick();
@@ -233,8 +257,10 @@ namespace Zalrirel.Tests
                     });
                     if (name == "good.box")
                         Assert.Equal(new[] { "Upload done" }, captions);
-                    else
+                    else if (name == "refused.box")
                         Assert.Equal(new[] { "Error", "Upload failed" }, captions);
+                    else
+                        Assert.Equal(new[] { "Upload failed" }, captions);
                 }
                 Assert.Contains("W 410=18287", box.Lines);
 

@@ -84,6 +84,7 @@ namespace Zalrirel.Tests
             Assert.Equal("Plant WiFi", device.SSID);
 
             device.SetRegisters(new Dictionary<int, int> { { 400, 12 }, { 601, 1 }, { 65000, 5 } });
+            Assert.False(device[(uint)65000].SampleTimerEnabled, "the placeholder of an unknown address runs a sample timer");
             Assert.Equal(12, device.ConfigID);
             Assert.Equal(12, device.Metadata.ConfigID);
             Assert.Contains("//Current" + System.Environment.NewLine + "InputSettings.Input.AI1.Type=1", device.TextCommands);

@@ -16,12 +16,21 @@ namespace Zalrirel.Tests
         {
             public readonly List<Tuple<byte[], int>> Replies = new List<Tuple<byte[], int>>();
             public readonly List<int> Missing = new List<int>();
+            /// <summary>
+            /// How many of the first replies are turned down.
+            /// </summary>
+            public int Rejected;
 
             public bool ReponseReceived(byte[] msg, int startaddress)
             {
-                lock (Replies) Replies.Add(Tuple.Create(msg, startaddress));
-                return true;
+                lock (Replies)
+                {
+                    Replies.Add(Tuple.Create(msg, startaddress));
+                    return Replies.Count > Rejected;
+                }
             }
+
+            public int Count { get { lock (Replies) return Replies.Count; } }
 
             public void NoReponse(int slaveID)
             {
@@ -37,27 +46,30 @@ namespace Zalrirel.Tests
         [Fact]
         public void ByteAndTextRequestsAreAnswered()
         {
-            var responses = new Responses();
+            // Each handler turns down the first reply, so each request is sent and read again.
+            var modbusReplies = new Responses { Rejected = 1 };
+            var textReplies = new Responses { Rejected = 1 };
             using (var modbusPty = new PtyPair())
             using (var textPty = new PtyPair())
             using (new StandIn("rtu", modbusPty.B, "300=1234"))
             using (new StandIn("text", textPty.B))
             {
                 var modbus = new SerialCommunication(new ConnectionConfig { Port = modbusPty.A, ReadTimeout = 300 });
-                var text = new SerialCommunication(new ConnectionConfig { Port = textPty.A, ReadTimeout = 300 });
+                var text = new SerialCommunication { ConnectionConfig = new ConnectionConfig { Port = textPty.A, ReadTimeout = 300 } };
                 modbus.Start();
                 text.Start();
-                modbus.AddReadQ(new SerialCommunication.CommItem(ReadRegister300, 7, 10, responses));
-                text.AddWriteQ(new SerialCommunication.CommItem("hello\n", "\n", responses));
+                modbus.AddReadQ(new SerialCommunication.CommItem(ReadRegister300, 7, 10, modbusReplies));
+                text.AddWriteQ(new SerialCommunication.CommItem("hello\n", "\n", textReplies));
 
-                Assert.True(StandIn.Until(() => { lock (responses.Replies) return responses.Replies.Count == 2; }));
+                Assert.True(StandIn.Until(() => modbusReplies.Count == 2 && textReplies.Count == 2));
                 modbus.Close();
                 text.Close();
+                Assert.Null(text._Port);
             }
-            var reply = responses.Replies.Single(r => r.Item2 == 300).Item1;
-            Assert.Equal(new byte[] { 1, 3, 2, 0x04, 0xD2 }, reply.Take(5));
-            Assert.StartsWith("hello\n", Encoding.ASCII.GetString(responses.Replies.Single(r => r.Item2 == 0).Item1));
-            Assert.Empty(responses.Missing);
+            Assert.All(modbusReplies.Replies, r => Assert.Equal(new byte[] { 1, 3, 2, 0x04, 0xD2 }, r.Item1.Take(5)));
+            Assert.All(textReplies.Replies, r => Assert.StartsWith("hello\n", Encoding.ASCII.GetString(r.Item1)));
+            Assert.Empty(modbusReplies.Missing);
+            Assert.Empty(textReplies.Missing);
         }
 
         [Fact]
@@ -136,22 +148,22 @@ namespace Zalrirel.Tests
             using (var box = new StandIn("boot", pty.B, received))
             {
                 boot.ConnectionConfig.Port = pty.A;
-                boot.StartUpload().Wait();
-                Assert.True(box.WaitFor(l => l.StartsWith("f ")));
-                Assert.Equal(new[] { "c", "d 2500", "e 0 1024", "e 1 1024", "e 2 452", "f 2500" }, box.Lines.Skip(1).ToArray());
-                Assert.Equal(image, File.ReadAllBytes(received));
-                Assert.Equal(new[] { 0, 40, 100 }, percents);
-
-                // Mono's SerialPort raises no DataReceived; the test raises it while the port is open.
+                // Mono's SerialPort raises no DataReceived; the test raises it while the port is open,
+                // when the first part of the info record has come and the rest has not.
                 boot.GetHostInfo();
-                Assert.True(box.WaitFor(l => l == "c" && box.Lines.Count(x => x == "c") == 2));
-                Thread.Sleep(100);
+                Assert.True(box.WaitFor(l => l == "c"));
                 typeof(BootloaderHandler).GetMethod("_Port_DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(boot, new object[] { null, null });
                 Assert.Equal("-=[DIO", boot.HostFirmwareInfo.Header);
                 Assert.Equal(0x0203, boot.HostFirmwareInfo.Version);
                 Assert.Equal("Box bootloader", boot.HostFirmwareInfo.Copy);
 
                 Thread.Sleep(600);
+                boot.StartUpload().Wait();
+                Assert.True(box.WaitFor(l => l.StartsWith("f ")));
+                Assert.Equal(new[] { "c", "c", "d 2500", "e 0 1024", "e 1 1024", "e 2 452", "f 2500" }, box.Lines.Skip(1).ToArray());
+                Assert.Equal(image, File.ReadAllBytes(received));
+                Assert.Equal(new[] { 0, 40, 100 }, percents);
+
                 boot.ResetDevice();
                 Assert.True(StandIn.Until(() => box.Lines.Count(l => l.StartsWith("f ")) == 2), "no reset");
             }
