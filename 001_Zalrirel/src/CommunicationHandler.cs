@@ -245,8 +245,8 @@ namespace Zalrirel
 
                 // Stop is also called from the worker thread after a failed transfer, so the join
                 // loop above runs on the same thread it is waiting for and simply times out.
-                _Device.StopTablePoll();
-                _Device.Disconnect();
+                _Device?.StopTablePoll();
+                _Device?.Disconnect();
 
 
                 if (_SerialPort != null)

@@ -277,6 +277,7 @@ namespace Zalrirel
             get { return _Device; }
             set
             {
+                _Device?.Registers.ForEach((r) => { r.RegisterChanged -= R_RegisterChanged; });
                 _Device = value;
                 if (_Device == null)
                 {

@@ -102,6 +102,7 @@ namespace Zalrirel
             // Blocks until the drop-down closes. The return then reads whatever a handler stored
             // in selected.
             editorService.DropDownControl(panel);
+            panel.Dispose();
             return selected;
         }
 

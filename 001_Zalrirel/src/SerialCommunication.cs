@@ -367,8 +367,11 @@ namespace Zalrirel
                     // handler is told with the first request byte as the slave ID.
                     if (!_Port.IsOpen)
                     {
-                        _ReadQueue.Clear();
-                        _WriteQueue.Clear();
+                        lock (_QueueMutex)
+                        {
+                            _ReadQueue.Clear();
+                            _WriteQueue.Clear();
+                        }
                         comm.ReponseInterface.NoReponse(comm.Bytemessage[0]);
                         break;
                     }
@@ -428,7 +431,7 @@ namespace Zalrirel
                     mre.WaitOne(30);
                 }
             }
-
+            mre.Dispose();
 
         }
 
@@ -627,7 +630,7 @@ namespace Zalrirel
                     Thread.Sleep(50);
                 }
             }
-
+            mre.Dispose();
         }
 
         /// <summary>

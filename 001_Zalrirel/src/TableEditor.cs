@@ -30,7 +30,8 @@ namespace Zalrirel
         {
             get => _Table;
             // Setting the table loads its rows and subscribes to new registers and color changes.
-            // The subscriptions are not removed here, so setting it twice adds the handlers twice.
+            // The subscriptions are not removed here, so setting it twice adds the handlers twice;
+            // closing the window removes them.
             set
             {
                 this._Table = value;
@@ -103,12 +104,19 @@ namespace Zalrirel
 
         private void TableEditor_Disposed(object sender, EventArgs e)
         {
+            // The table outlives its window, so the window's handlers are taken off it.
+            if (_Table != null)
+            {
+                _Table.Registers.OnAddEvent -= Registers_OnAddEvent;
+                _Table.TableColorChange -= _Table_TableColorChange;
+            }
+            _Registers?.ForEach(r => r.RegisterChanged -= Register_RegisterChanged);
         }
 
         private void Registers_OnAddEvent(object sender, ListWithEvents<RegisterItem>.ListAddEventArgs e)
         {
             AppendRegister(e.Item);
-            this.Height = dgvTable.PreferredSize.Height + 7;
+            this.Height = dgvTable.PreferredSize.Height > 800 ? 800 : dgvTable.PreferredSize.Height + 7;
             FormatDGView();
         }
 
@@ -214,8 +222,8 @@ namespace Zalrirel
                 e.Handled = true;
 
                 // The parsing handler is attached here, again in CellBeginEdit and on double
-                // click, but removed once in CellEndEdit, so after an F2 edit one subscription can
-                // remain.
+                // click, and removed in CellEndEdit; each attach removes it first, so it runs once.
+                dgvTable.CellParsing -= DataGridView1_CellParsing;
                 dgvTable.CellParsing += DataGridView1_CellParsing;
                 var c = dgvTable.Rows[dgvTable.CurrentRow.Index].Cells[0] as DataGridViewCell;
                 c.ReadOnly = false; ;
@@ -502,6 +510,7 @@ namespace Zalrirel
             if (e.ColumnIndex == 0)
             {
                 InEditMode = true;
+                dgvTable.CellParsing -= DataGridView1_CellParsing;
                 dgvTable.CellParsing += DataGridView1_CellParsing;
             }
             // The value column is never edited in the grid; values change only through
@@ -548,6 +557,7 @@ namespace Zalrirel
             //editing caption
             if (e.ColumnIndex == 0)
             {
+                dgvTable.CellParsing -= DataGridView1_CellParsing;
                 dgvTable.CellParsing += DataGridView1_CellParsing;
                 var c = dgvTable.Rows[e.RowIndex].Cells[0] as DataGridViewCell;
                 c.ReadOnly = false;
