@@ -118,11 +118,7 @@ namespace Zalrirel
             {
                 if (value == false)
                 {
-                    lock (_QueueMutex)
-                    {
-                        _ReadQueue.Clear();
-                        _WriteQueue.Clear();
-                    }
+                    ClearQueue();
                 }
                 ThreadRunAllowed = value;
                 _CommunicationEnabled = value;
@@ -367,11 +363,7 @@ namespace Zalrirel
                     // handler is told with the first request byte as the slave ID.
                     if (!_Port.IsOpen)
                     {
-                        lock (_QueueMutex)
-                        {
-                            _ReadQueue.Clear();
-                            _WriteQueue.Clear();
-                        }
+                        ClearQueue();
                         comm.ReponseInterface.NoReponse(comm.Bytemessage[0]);
                         break;
                     }
