@@ -5,13 +5,13 @@ namespace Zalrirel
     /// <summary>
     /// Name and versions of a loaded assembly, as PluginLoader keeps them for each plugin.
     /// </summary>
-    public class AssemlyInfo
+    public class AssemblyInfo
     {
         public string Name { get; }
         public string Version { get; }
         public string FileVersion { get; }
 
-        public AssemlyInfo(Assembly assembly)
+        public AssemblyInfo(Assembly assembly)
         {
             Name = assembly.GetName().Name;
             Version = assembly.GetName().Version.ToString();
@@ -24,6 +24,6 @@ namespace Zalrirel
         /// <summary>
         /// File version of this program.
         /// </summary>
-        public static string AssemblyFileVersion { get { return new AssemlyInfo(typeof(AppInfo).Assembly).FileVersion; } }
+        public static string AssemblyFileVersion { get { return new AssemblyInfo(typeof(AppInfo).Assembly).FileVersion; } }
     }
 }

@@ -58,10 +58,10 @@ namespace Zalrirel
          public Size Size { get; set; }
 
          [XmlAttribute("DescriptionColumnWith")]
-         public int DescriptionColumnWith { get; set; }
+         public int DescriptionColumnWidth { get; set; }
 
          [XmlAttribute("ValueColumnWith")]
-         public int ValueColumnWith { get; set; }
+         public int ValueColumnWidth { get; set; }
 
          [XmlAttribute("PollInterval")]
          public int PollInterval { get; set; }

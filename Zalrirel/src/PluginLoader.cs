@@ -119,7 +119,7 @@ namespace Zalrirel
                                     for( int j = 0; j < tt.Length; j++ )
                                     {
                                         PluginData data = new PluginData( ( DevicePluginAttribute )tt[j] );
-                                        data.AssyInfo = new AssemlyInfo( assembly );
+                                        data.AssyInfo = new AssemblyInfo( assembly );
 
                                         data.PluginType = type;
                                         data.PluginAssemblyName = assembly.GetName().Name;
@@ -181,7 +181,7 @@ namespace Zalrirel
 
         public class PluginData
         {
-            public AssemlyInfo AssyInfo { get; set; }
+            public AssemblyInfo AssyInfo { get; set; }
             public string PluginAssemblyName { get; set; }
             public Type PluginType { get; set; }
             public DevicePluginAttribute PluginInfo { get; set; }

@@ -93,8 +93,8 @@ namespace Zalrirel
                 if (layout != null)
                 {
                     // After Show, which sizes the columns to the window.
-                    editor.DescriptionColumnWidth = layout.DescriptionColumnWith;
-                    editor.ValueColumnWidth = layout.ValueColumnWith;
+                    editor.DescriptionColumnWidth = layout.DescriptionColumnWidth;
+                    editor.ValueColumnWidth = layout.ValueColumnWidth;
                 }
                 return editor;
             }

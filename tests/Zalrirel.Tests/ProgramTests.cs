@@ -168,7 +168,7 @@ namespace Zalrirel.Tests
             DIOConfiguration saved = Connected(polled);
             saved.MetaData.ConfigName = "Line 1";
             saved.MetaData.Note = "north side";
-            saved.Forms.Add(new FormData { TableName = "Endpoint", Location = new Point(40, 50), Size = new Size(300, 280), DescriptionColumnWith = 120, ValueColumnWith = 150 });
+            saved.Forms.Add(new FormData { TableName = "Endpoint", Location = new Point(40, 50), Size = new Size(300, 280), DescriptionColumnWidth = 120, ValueColumnWidth = 150 });
             saved.Save(file);
 
             using (new StandIn(Box))
