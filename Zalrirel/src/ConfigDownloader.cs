@@ -268,9 +268,9 @@ namespace Zalrirel
                             _Communication.Connect();
                             // Only Configuration tables and writable information tables are written.
                             // Read-only information tables are skipped.
-                            var a = Device.Tables.Where(table => table.Type == DIODevice.TableTypes.Configuration
+                            var tablesToWrite = Device.Tables.Where(table => table.Type == DIODevice.TableTypes.Configuration
                             || (table.Type == DIODevice.TableTypes.Information && table.Readonly == false)).ToList();
-                            foreach (var t in a)
+                            foreach (var t in tablesToWrite)
                               _Communication.WriteTable(t);
                             // Wait4Upload counts this down once per pass with a 100 ms delay, so
                             // 60 gives about 6 seconds for the write queue to drain before Error.
@@ -355,7 +355,7 @@ namespace Zalrirel
                             break;
 
                         case DownloaderStates.Compare:
-                            bool x = true;
+                            bool allEqual = true;
                             string errors = "";
                             Decimal v, r;
                             // Only registers from Configuration tables are collected, so the
@@ -371,11 +371,11 @@ namespace Zalrirel
                                     if (Device[i.UniqName].ParentTable.Type == DIODevice.TableTypes.Configuration)
                                     {
                                         errors += i?.ToString() + " config: " + v + " - Box " + r + "\n";
-                                        x = false;
+                                        allEqual = false;
                                     }
                             }
 
-                            if (!x)
+                            if (!allEqual)
                             {
                                 // The firmware versions of both sides head the message. A version
                                 // mismatch adds a hint that the file may need updating.

@@ -40,8 +40,8 @@ namespace Zalrirel
                // The list is rebuilt from scratch, so file deletions and additions on disk show
                // up.
                lvConfig.Items.Clear();
-            foreach (var a in _Paths)
-                LoadPath(a);
+            foreach (var path in _Paths)
+                LoadPath(path);
         }
 
         public void LoadPath(string path)
@@ -49,21 +49,21 @@ namespace Zalrirel
             if (path == "" || !System.IO.Directory.Exists(path))
                 return;
            
-            var a = System.IO.Directory.GetFiles(path);
+            var files = System.IO.Directory.GetFiles(path);
 
 
-            foreach(var i in a)
+            foreach(var file in files)
             {
                 // Only files with the exact lowercase ".box" ending are listed. The check is
                 // case-sensitive.
-                if (i.EndsWith(".box"))
+                if (file.EndsWith(".box"))
                 {
-                    var fr = new DIOConfiguration.FastReader(i);
-                    System.IO.FileInfo fi = new System.IO.FileInfo(i);
+                    var fr = new DIOConfiguration.FastReader(file);
+                    System.IO.FileInfo fi = new System.IO.FileInfo(file);
                     var item = new ListViewItem();
                     // The full file path is stored in Tag, and every action reads the path from
                     // the selected item's Tag.
-                    item.Tag = i;
+                    item.Tag = file;
                     // The subitems follow the column order: Project, Note, Connection and File
                     // name.
                     item.Text = fr.Serial + " - " + fr.DeviceName;

@@ -109,16 +109,16 @@ namespace Zalrirel
                             }
                             else
                             {
-                                object[] tt = type.GetCustomAttributes( typeof( DevicePluginAttribute ), false );
+                                object[] pluginAttributes = type.GetCustomAttributes( typeof( DevicePluginAttribute ), false );
 
-                                if( tt.Length > 0 )
+                                if( pluginAttributes.Length > 0 )
                                 {
                                     // With AllowMultiple, one class can declare several device
                                     // types, and each one gets its own PluginData entry sharing
                                     // the same type and files.
-                                    for( int j = 0; j < tt.Length; j++ )
+                                    for( int j = 0; j < pluginAttributes.Length; j++ )
                                     {
-                                        PluginData data = new PluginData( ( DevicePluginAttribute )tt[j] );
+                                        PluginData data = new PluginData( ( DevicePluginAttribute )pluginAttributes[j] );
                                         data.AssyInfo = new AssemblyInfo( assembly );
 
                                         data.PluginType = type;
@@ -127,13 +127,13 @@ namespace Zalrirel
                                         IEnumerable<PluginFileAttribute> plf = type.GetCustomAttributes<PluginFileAttribute>();
                                         data.PluginFiles.AddRange( plf );
 
-                                        foreach( PluginFileAttribute filex in data.PluginFiles )
+                                        foreach( PluginFileAttribute pluginFile in data.PluginFiles )
                                         {
                                             // Resource names are built as assembly simple name
                                             // plus "." plus the file name, so the match only works
                                             // when the embedded resource lives at the assembly's
                                             // root namespace.
-                                            string resourcename = data.PluginAssemblyName + "." + filex.FileName;
+                                            string resourcename = data.PluginAssemblyName + "." + pluginFile.FileName;
                                             using( Stream _stream = assembly.GetManifestResourceStream( resourcename ) )
                                             {
                                                 // A missing resource is skipped and its Content
@@ -166,7 +166,7 @@ namespace Zalrirel
                                             // The PluginFileAttribute instance is modified in
                                             // place, and the content is always stored as UTF-8
                                             // whatever the resource's original encoding.
-                                            filex.Content = System.Text.Encoding.UTF8.GetBytes( text );
+                                            pluginFile.Content = System.Text.Encoding.UTF8.GetBytes( text );
                                         }
 
                                         DevicePlugins.Add( data );

@@ -323,7 +323,7 @@ namespace Zalrirel
             byte[] reply = new byte[1024];
             int replylength = 0;
             bool responsereceived = false;
-            int _firstchr = 0;
+            int readbyte = 0;
 
 
             // Shared fields reset per message; this is only valid because a single worker thread
@@ -382,10 +382,10 @@ namespace Zalrirel
                         {
                             // ReadByte waits up to the port ReadTimeout and throws on timeout; the
                             // outer catch turns that into a no-reply result.
-                            while ((_firstchr = _Port.ReadByte()) > -1)
+                            while ((readbyte = _Port.ReadByte()) > -1)
                             {
 
-                                reply[replylength++] = (byte)_firstchr;
+                                reply[replylength++] = (byte)readbyte;
                                 if (replylength >= (comm.Responselength))
                                 {
                                     received = true;
@@ -542,7 +542,7 @@ namespace Zalrirel
             byte[] reply = new byte[128];
             int replylength = 0;
             bool responsereceived = false;
-            int _firstchr = 0;
+            int readbyte = 0;
             ManualResetEvent mre = new ManualResetEvent(false);
 
             _SendCounter = 0;
@@ -587,10 +587,10 @@ namespace Zalrirel
                         while (tmcntr++ < _ResponseTimeout && !responsereceived)
                         {
 
-                            while ((_firstchr = _Port.ReadByte()) > -1)
+                            while ((readbyte = _Port.ReadByte()) > -1)
                             {
-                                reply[replylength++] = (byte)_firstchr;
-                                if (_firstchr == b)
+                                reply[replylength++] = (byte)readbyte;
+                                if (readbyte == b)
                                 {
                                     received = true;
                                     responsereceived = true;
