@@ -70,7 +70,7 @@ namespace Zalrirel
                     {
                     }
                 }
-                return false; ;
+                return false;
             }
         }
 

@@ -142,7 +142,7 @@ namespace Zalrirel
             // Sets ThreadRunAllowed before the thread starts, or the worker loop would exit at
             // once.
             Enabled = true;
-            _CommThread = new Thread(new ThreadStart(WorkingThreadMethod));
+            _CommThread = new Thread(WorkingThreadMethod);
             _CommThread.Priority = ThreadPriority.Highest;
             _CommThread.Name = this.ConnectionConfig.Port + " Serial Port Worker Thread";
             _CommThread.Start();

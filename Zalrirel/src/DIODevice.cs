@@ -1942,8 +1942,8 @@ namespace Zalrirel
                     else
                         value = register.Options[0].Name;
                 }
-                else if (register.Options.Where(c => (decimal)c.Value == register.Value).Count() > 0)
-                    value = register.Options.Where(c => (decimal)c.Value == register.Value).First().Name;
+                else if (register.Options.Where(c => c.Value == register.Value).Count() > 0)
+                    value = register.Options.Where(c => c.Value == register.Value).First().Name;
                 else
                     value = register.Value.ToString();
             }

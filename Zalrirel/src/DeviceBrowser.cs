@@ -165,8 +165,7 @@ namespace Zalrirel
 
             // Tables are listed by Title, not UserTitle, so a rename does not reorder them until
             // the next rebuild.
-            var sortedtables = _Device.Tables.ToList().OrderBy(o => o.Title).ToList();
-            foreach (var table in sortedtables.ToList())
+            foreach (var table in _Device.Tables.OrderBy(o => o.Title))
             {
                 TreeTableBuilder(table);
             }
@@ -318,7 +317,7 @@ namespace Zalrirel
             foreach (KeyValuePair<string, TreeNode> tn in _NodeCache)
             {
                 // A key with no saved state leaves that node's expansion unchanged.
-                var state = _NodeStates.FirstOrDefault(new Func<NodeState, bool>((NodeState ns) => ns.Key == tn.Key));
+                var state = _NodeStates.FirstOrDefault(ns => ns.Key == tn.Key);
                 if(state != null)
                 {
                     if (state.Expand)
@@ -587,7 +586,7 @@ namespace Zalrirel
         {
             // Removal matches on the representation's Name, so every virtual table sharing that
             // name is removed from the device.
-            _Device.VirtualTables.RemoveAll((Predicate<DIODevice.VirtualTable>)((DIODevice.VirtualTable c) => c.TableRepresentation.Name == (ClickedNode.Tag as DIODevice.VirtualTable).TableRepresentation.Name));
+            _Device.VirtualTables.RemoveAll(c => c.TableRepresentation.Name == (ClickedNode.Tag as DIODevice.VirtualTable).TableRepresentation.Name);
             // A set made with "New set" also stands in Tables and in the node cache.
             _Device.Tables.Remove((ClickedNode.Tag as DIODevice.VirtualTable).TableRepresentation);
             _NodeCache.Remove(ClickedNode.Name);

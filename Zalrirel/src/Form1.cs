@@ -32,8 +32,7 @@ namespace Zalrirel
                 
                 // Only properties named in field become columns, in the order reflection returns
                 // them, not the order of field.
-                PropertyInfo[] temp = typeof(DIODevice.RegisterItem).GetProperties();
-                foreach (var c in temp)
+                foreach (var c in typeof(DIODevice.RegisterItem).GetProperties())
                 {                  
                     if (field.Contains(c.Name))
                         dataGridView1.Columns.Add(new DataGridViewTextBoxColumn() { HeaderText = c.Name, DataPropertyName = c.Name });                     

@@ -108,8 +108,7 @@ namespace Zalrirel
             Byte[] Byte4 = BitConverter.GetBytes((float)value);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(Byte4);
-            uint Byte4_ = (((UInt32)Byte4[0]) << 24) + (((UInt32)Byte4[1]) << 16) + (((UInt32)Byte4[2]) << 8) + ((UInt32)Byte4[3]);
-            return Byte4_;
+            return (((UInt32)Byte4[0]) << 24) + (((UInt32)Byte4[1]) << 16) + (((UInt32)Byte4[2]) << 8) + ((UInt32)Byte4[3]);
         }
 
         /// <summary>

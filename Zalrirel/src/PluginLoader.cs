@@ -124,8 +124,7 @@ namespace Zalrirel
                                         data.PluginType = type;
                                         data.PluginAssemblyName = assembly.GetName().Name;
 
-                                        IEnumerable<PluginFileAttribute> plf = type.GetCustomAttributes<PluginFileAttribute>();
-                                        data.PluginFiles.AddRange( plf );
+                                        data.PluginFiles.AddRange( type.GetCustomAttributes<PluginFileAttribute>() );
 
                                         foreach( PluginFileAttribute pluginFile in data.PluginFiles )
                                         {

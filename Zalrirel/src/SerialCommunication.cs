@@ -175,7 +175,7 @@ namespace Zalrirel
             }
             catch (Exception ex)
             {
-                return false; ;
+                return false;
             }
         }
 

@@ -168,8 +168,7 @@ namespace Zalrirel
 
         RegisterItem GetCurrentRegister(int rowindex)
         {
-            var fieldvalue = _Dt.Rows[rowindex][0];
-            return (fieldvalue as Field).Register;
+            return (_Dt.Rows[rowindex][0] as Field).Register;
         }
 
         private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e)
@@ -225,8 +224,8 @@ namespace Zalrirel
                 // click, and removed in CellEndEdit; each attach removes it first, so it runs once.
                 dgvTable.CellParsing -= DataGridView1_CellParsing;
                 dgvTable.CellParsing += DataGridView1_CellParsing;
-                var c = dgvTable.Rows[dgvTable.CurrentRow.Index].Cells[0] as DataGridViewCell;
-                c.ReadOnly = false; ;
+                var c = dgvTable.Rows[dgvTable.CurrentRow.Index].Cells[0];
+                c.ReadOnly = false;
                 dgvTable.CurrentCell = c;
                 dgvTable.BeginEdit(true);
             }
@@ -305,10 +304,10 @@ namespace Zalrirel
                 //user clicked on digital register - select "other" value in options
                 if (register.Options.Count == 2 && e.ColumnIndex == 1)
                 {
-                    if ((decimal)register.Options[0].Value == register.Value)
-                        register.Value = (decimal)register.Options[1].Value;
+                    if (register.Options[0].Value == register.Value)
+                        register.Value = register.Options[1].Value;
                     else
-                        register.Value = (decimal)register.Options[0].Value;
+                        register.Value = register.Options[0].Value;
                     return;
                 }
                 registercontextMenu.Items.Clear();
@@ -559,7 +558,7 @@ namespace Zalrirel
             {
                 dgvTable.CellParsing -= DataGridView1_CellParsing;
                 dgvTable.CellParsing += DataGridView1_CellParsing;
-                var c = dgvTable.Rows[e.RowIndex].Cells[0] as DataGridViewCell;
+                var c = dgvTable.Rows[e.RowIndex].Cells[0];
                 c.ReadOnly = false;
                 dgvTable.CurrentCell = c;
                 dgvTable.BeginEdit(true);
