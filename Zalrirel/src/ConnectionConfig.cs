@@ -178,7 +178,7 @@ namespace Zalrirel
         [TypeConverterAttribute(typeof(BaudRateConverter))]
         [DisplayName("Baudrate")]
         [XmlAttribute("BaudRate")]
-        public uint BaudRate { get; set; } = 115200;
+        public uint BaudRate { get; set; } = DefaultBaudrate;
 
         [DisplayName("Databits")]
         [XmlAttribute("DataBits")]

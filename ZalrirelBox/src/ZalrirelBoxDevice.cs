@@ -11,7 +11,7 @@ namespace ZalrirelBox
     [PluginFile("I1000-Map.xml", "ZalrirelBox Map", PluginFileAttribute.PluginFileTypes.Map)]
     [PluginFile("I1000-Layout.xml", "Layout", PluginFileAttribute.PluginFileTypes.Layout)]
     [PluginFile("CommandBank.xml", "CommandBank", PluginFileAttribute.PluginFileTypes.CommandBank)]
-    [DevicePlugin(0x3E8, "Zalrirel Box", "ZalrirelBox descriptor", "I1000-Map.xml")]
+    [DevicePlugin((ushort)DIODevice.WhoAmIs.BoxPro, "Zalrirel Box", "ZalrirelBox descriptor", "I1000-Map.xml")]
     public class ZalrirelBoxDevice : DevicePluginBase
     {
         private ToolBarControl _ToolBarControl;
