@@ -338,14 +338,11 @@ namespace Zalrirel
 
         private void TablePollEvent(DIODevice.TablePollEventArgs e)
         {
-            // This buffer is replaced by the array the read returns; the size only matters if the
-            // read throws.
-            ushort[] readvalues = new ushort[255];
             if (e.TableReadFunction == DIODevice.TableHandleFunctions.ReadHoldingRegister)
             {
                 try
                 {
-                    readvalues = _IModbusMaster.ReadHoldingRegisters(e.SlaveID, (ushort)e.Address, e.Length);
+                    ushort[] readvalues = _IModbusMaster.ReadHoldingRegisters(e.SlaveID, (ushort)e.Address, e.Length);
                     // A read fills the table only when it succeeds; any exception counts as a link
                     // failure and restarts the connection.
                     e.Table.SetData((ushort)e.Address, e.Length, readvalues);

@@ -2639,7 +2639,7 @@ namespace Zalrirel
             {
                 XPathNavigator navi = _Nav.SelectSingleNode("/DIOConfiguration/Device/Tables/Table/Register[@Address=\"" + address.ToString() + "\"]/@Title");
                 if (navi == null) return "";
-                return ((string)navi.Value);
+                return navi.Value;
             }
 
             public UInt16 GetPollValue(ushort startaddress)
