@@ -133,17 +133,17 @@ namespace Zalrirel
                                             // when the embedded resource lives at the assembly's
                                             // root namespace.
                                             string resourcename = data.PluginAssemblyName + "." + pluginFile.FileName;
-                                            using( Stream _stream = assembly.GetManifestResourceStream( resourcename ) )
+                                            using( Stream stream = assembly.GetManifestResourceStream( resourcename ) )
                                             {
                                                 // A missing resource is skipped and its Content
                                                 // stays as it was; the shared text variable is not
                                                 // touched here either.
-                                                if( _stream == null )
+                                                if( stream == null )
                                                     continue;
 
-                                                using( StreamReader _reader = new StreamReader( _stream ) )
+                                                using( StreamReader reader = new StreamReader( stream ) )
                                                 {
-                                                    text = _reader.ReadToEnd();
+                                                    text = reader.ReadToEnd();
                                                 }
                                             }
 
